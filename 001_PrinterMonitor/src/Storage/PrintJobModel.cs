@@ -178,7 +178,7 @@ namespace PrinterMonitor.Storage
                 Id = int.Parse(reader["id"].ToString()),
                 document_filename = _def(reader["document_filename"], ""),
                 pages = int.Parse(reader["pages"].ToString()),
-                date_time = DateTime.Parse(_def(reader["date_time"], "")),
+                date_time = DateTime.Parse(_def(reader["date_time"], ""), CultureInfo.InvariantCulture),
                 full_username = _def(reader["full_username"], ""),
                 is_color = int.Parse(reader["is_color"].ToString()) == 1,
                 printer_name = _def(reader["printer_name"], ""),
