@@ -713,14 +713,14 @@ namespace PrintLibrary
                     printerSetting.Default = (bool)obj["Default"];
                     printerSetting.DefaultCapabilities = (short[])obj["DefaultCapabilities"];
                     printerSetting.DefaultCopies = Convert.ToInt32(obj["DefaultCopies"]);
-                    printerSetting.DefaultLanguage = (short)obj["DefaultLanguage"];
+                    printerSetting.DefaultLanguage = Convert.ToInt16(obj["DefaultLanguage"]);
                     printerSetting.DefaultMimeType = obj["DefaultMimeType"].ToString();
                     printerSetting.DefaultMimeType = obj["DefaultMimeType"].ToString();
                     printerSetting.DefaultNumberUp = Convert.ToInt32(obj["DefaultNumberUp"]);
                     printerSetting.DefaultPaperType = obj["DefaultPaperType"].ToString();
                     printerSetting.DefaultPriority = Convert.ToInt32(obj["DefaultPriority"]);
                     printerSetting.Description = obj["Description"].ToString();
-                    printerSetting.DetectedErrorState = (short)obj["DetectedErrorState"];
+                    printerSetting.DetectedErrorState = Convert.ToInt16(obj["DetectedErrorState"]);
                     printerSetting.DeviceID = obj["DeviceID"].ToString();
                     printerSetting.Direct = (bool)obj["Direct"];
                     printerSetting.DriverName = obj["DriverName"].ToString();
@@ -729,8 +729,8 @@ namespace PrintLibrary
                     printerSetting.ErrorCleared = (bool)obj["ErrorCleared"];
                     printerSetting.ErrorDescription = obj["ErrorDescription"].ToString();
                     printerSetting.ErrorInformation = (string[])obj["ErrorInformation"];
-                    printerSetting.ExtendedDetectedErrorState = (short)obj["ExtendedDetectedErrorState"];
-                    printerSetting.ExtendedPrinterStatus = (short)obj["ExtendedPrinterStatus"];
+                    printerSetting.ExtendedDetectedErrorState = Convert.ToInt16(obj["ExtendedDetectedErrorState"]);
+                    printerSetting.ExtendedPrinterStatus = Convert.ToInt16(obj["ExtendedPrinterStatus"]);
                     printerSetting.Hidden = (bool)obj["Hidden"];
                     printerSetting.HorizontalResolution = Convert.ToInt32(obj["HorizontalResolution"]);
                     printerSetting.JobCountSinceLastReset = Convert.ToInt32(obj["JobCountSinceLastReset"]);
@@ -739,7 +739,7 @@ namespace PrintLibrary
                     printerSetting.LastErrorCode = Convert.ToInt32(obj["LastErrorCode"]);
                     printerSetting.Local = (bool)obj["Local"];
                     printerSetting.Location = obj["Location"].ToString();
-                    printerSetting.MarkingTechnology = (short)obj["MarkingTechnology"];
+                    printerSetting.MarkingTechnology = Convert.ToInt16(obj["MarkingTechnology"]);
                     printerSetting.MaxCopies = Convert.ToInt32(obj["MaxCopies"]);
                     printerSetting.MaxNumberUp = Convert.ToInt32(obj["MaxNumberUp"]);
                     printerSetting.MaxSizeSupported = Convert.ToInt32(obj["MaxSizeSupported"]);
@@ -756,7 +756,7 @@ namespace PrintLibrary
                     printerSetting.PowerManagementSupported = (bool)obj["PowerManagementSupported"];
                     printerSetting.PrinterPaperNames = (string[])obj["PrinterPaperNames"];
                     printerSetting.PrinterState = Convert.ToInt32(obj["PrinterState"]);
-                    printerSetting.PrinterStatus = (short)obj["PrinterStatus"];
+                    printerSetting.PrinterStatus = Convert.ToInt16(obj["PrinterStatus"]);
                     printerSetting.PrintJobDataType = obj["PrintJobDataType"].ToString();
                     printerSetting.PrintProcessor = obj["PrintProcessor"].ToString();
                     printerSetting.Priority = Convert.ToInt32(obj["Priority"]);
@@ -770,7 +770,7 @@ namespace PrintLibrary
                     printerSetting.SpoolEnabled = (bool)obj["SpoolEnabled"];
                     printerSetting.StartTime = Convert.ToDateTime(obj["StartTime"]);
                     printerSetting.Status = obj["Status"].ToString();
-                    printerSetting.StatusInfo = (short)obj["StatusInfo"];
+                    printerSetting.StatusInfo = Convert.ToInt16(obj["StatusInfo"]);
                     printerSetting.SystemCreationClassName = obj["SystemCreationClassName"].ToString();
                     printerSetting.SystemName = obj["SystemName"].ToString();
                     printerSetting.TimeOfLastReset = Convert.ToDateTime(obj["TimeOfLastReset"]);
