@@ -30,11 +30,17 @@ namespace System.Management
         public static SortedDictionary<string, string> ReadInstances(string className)
         {
             SortedDictionary<string, string> instances = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            string directory = ClassDirectory(className);
-            if (!Directory.Exists(directory))
+            string[] files;
+            try
+            {
+                files = Directory.GetFiles(ClassDirectory(className));
+            }
+            catch (DirectoryNotFoundException)
+            {
                 return instances;
+            }
 
-            foreach (string file in Directory.GetFiles(directory))
+            foreach (string file in files)
             {
                 try
                 {

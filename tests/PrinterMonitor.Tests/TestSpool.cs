@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 
 namespace PrinterMonitor.Tests
 {
@@ -26,9 +28,62 @@ namespace PrinterMonitor.Tests
             File.WriteAllText(Path.Combine(Directory, "Win32_Printer", name), "Name=" + name + "\n" + string.Join("\n", lines) + "\n");
         }
 
+        /// <summary>
+        /// Prints a job as the printer stand-in does: spooling, one page at a time, printed, then
+        /// removed. Returns its JobId.
+        /// </summary>
+        public int Print(string printer, string document, int pages, int copies = 1, int duplex = 1, string color = "Monochrome")
+        {
+            int id = Interlocked.Increment(ref nextJobId);
+            WriteJob(printer, id, document, pages, 0, 8, copies, duplex, color);
+            for (int page = 1; page <= pages; page++)
+            {
+                Thread.Sleep(100);
+                WriteJob(printer, id, document, pages, page, 16, copies, duplex, color);
+            }
+            Thread.Sleep(100);
+            WriteJob(printer, id, document, pages, pages, 128, copies, duplex, color);
+            Thread.Sleep(200);
+            File.Delete(Path.Combine(Directory, "Win32_PrintJob", id.ToString()));
+            return id;
+        }
+
+        private static int nextJobId = 100;
+
+        private void WriteJob(string printer, int id, string document, int pages, int printed, int status, int copies, int duplex, string color)
+        {
+            string temporary = Path.Combine(Directory, "job.tmp");
+            File.WriteAllText(temporary, string.Format(
+                "JobId={1}\nName={0}, {1}\nDocument={2}\nOwner=alice\nHostPrintQueue=\\\\host\nColor={7}\nPaperSize=A4\n" +
+                "TotalPages={3}\nPagesPrinted={4}\nStatusMask={5}\nCopies={6}\nDuplex={8}\n",
+                printer, id, document, pages, printed, status, copies, color, duplex));
+            string file = Path.Combine(Directory, "Win32_PrintJob", id.ToString());
+            if (File.Exists(file))
+                File.Replace(temporary, file, null);
+            else
+                File.Move(temporary, file);
+        }
+
+        /// <summary>
+        /// Waits up to the given time for the condition to hold.
+        /// </summary>
+        public static bool Eventually(Func<bool> condition, int seconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// SPOOL_DIR keeps naming the removed folder, so watchers still polling find it empty.
+        /// </summary>
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("SPOOL_DIR", null);
             try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
         }
     }
