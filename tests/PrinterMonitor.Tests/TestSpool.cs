@@ -38,10 +38,10 @@ namespace PrinterMonitor.Tests
             WriteJob(printer, id, document, pages, 0, 8, copies, duplex, color);
             for (int page = 1; page <= pages; page++)
             {
-                Thread.Sleep(100);
+                Thread.Sleep(200);
                 WriteJob(printer, id, document, pages, page, 16, copies, duplex, color);
             }
-            Thread.Sleep(100);
+            Thread.Sleep(200);
             WriteJob(printer, id, document, pages, pages, 128, copies, duplex, color);
             Thread.Sleep(200);
             File.Delete(Path.Combine(Directory, "Win32_PrintJob", id.ToString()));
