@@ -21,16 +21,16 @@ namespace PrintLibrary
         /// These are the Win32 JOB_NOTIFY_TYPE and JOB_NOTIFY_FIELD_* values. Notification entries
         /// are matched on both Type and Field.
         /// </summary>
-        private const ushort JOB_NOTIFY_TYPE = 1;
-        private const ushort JOB_NOTIFY_FIELD_DEVMODE = 9;
-        private const ushort JOB_NOTIFY_FIELD_STATUS = 10;
-        private const ushort JOB_NOTIFY_FIELD_TOTAL_PAGES = 20;
-        private const ushort JOB_NOTIFY_FIELD_PAGES_PRINTED = 21;
+        internal const ushort JOB_NOTIFY_TYPE = 1;
+        internal const ushort JOB_NOTIFY_FIELD_DEVMODE = 9;
+        internal const ushort JOB_NOTIFY_FIELD_STATUS = 10;
+        internal const ushort JOB_NOTIFY_FIELD_TOTAL_PAGES = 20;
+        internal const ushort JOB_NOTIFY_FIELD_PAGES_PRINTED = 21;
 
-        private const int PRINTER_CHANGE_ADD_JOB = 0x00000100;
-        private const int PRINTER_CHANGE_SET_JOB = 0x00000200;
-        private const int PRINTER_CHANGE_DELETE_JOB = 0x00000400;
-        private const int PRINTER_CHANGE_WRITE_JOB = 0x00000800;
+        internal const int PRINTER_CHANGE_ADD_JOB = 0x00000100;
+        internal const int PRINTER_CHANGE_SET_JOB = 0x00000200;
+        internal const int PRINTER_CHANGE_DELETE_JOB = 0x00000400;
+        internal const int PRINTER_CHANGE_WRITE_JOB = 0x00000800;
         /// <summary>
         /// This mask covers all eight job-change bits from 0x0100 to 0x8000. The test against it
         /// below is true only when every one of them is set.

@@ -9,11 +9,6 @@ namespace PrintLibrary
     /// </summary>
     public class PrinterHandles
     {
-        private const int PRINTER_CHANGE_ADD_JOB = 0x00000100;
-        private const int PRINTER_CHANGE_SET_JOB = 0x00000200;
-        private const int PRINTER_CHANGE_DELETE_JOB = 0x00000400;
-        private const int PRINTER_CHANGE_WRITE_JOB = 0x00000800;
-
         public IntPtr PrinterHandle { get; private set; }
 
         public IntPtr ChangeHandle { get; private set; }
@@ -25,7 +20,8 @@ namespace PrintLibrary
             {
                 PrinterHandle = handle;
                 ChangeHandle = FindFirstPrinterChangeNotification(handle,
-                    PRINTER_CHANGE_ADD_JOB | PRINTER_CHANGE_SET_JOB | PRINTER_CHANGE_DELETE_JOB | PRINTER_CHANGE_WRITE_JOB,
+                    PrintJobListMonitor.PRINTER_CHANGE_ADD_JOB | PrintJobListMonitor.PRINTER_CHANGE_SET_JOB
+                    | PrintJobListMonitor.PRINTER_CHANGE_DELETE_JOB | PrintJobListMonitor.PRINTER_CHANGE_WRITE_JOB,
                     0, new PRINTER_NOTIFY_OPTIONS());
             }
         }
@@ -66,12 +62,16 @@ namespace PrintLibrary
 
         private static IntPtr CreateJobNotifyType()
         {
-            // JOB_NOTIFY_FIELD_STATUS, TOTAL_PAGES, PAGES_PRINTED and DEVMODE
-            short[] fields = { 10, 20, 21, 9 };
-            IntPtr pFields = Marshal.AllocHGlobal(fields.Length * sizeof(short));
-            Marshal.Copy(fields, 0, pFields, fields.Length);
+            ushort[] fields =
+            {
+                PrintJobListMonitor.JOB_NOTIFY_FIELD_STATUS, PrintJobListMonitor.JOB_NOTIFY_FIELD_TOTAL_PAGES,
+                PrintJobListMonitor.JOB_NOTIFY_FIELD_PAGES_PRINTED, PrintJobListMonitor.JOB_NOTIFY_FIELD_DEVMODE
+            };
+            IntPtr pFields = Marshal.AllocHGlobal(fields.Length * sizeof(ushort));
+            for (int i = 0; i < fields.Length; i++)
+                Marshal.WriteInt16(pFields, i * sizeof(ushort), (short)fields[i]);
 
-            PRINTER_NOTIFY_OPTIONS_TYPE type = new PRINTER_NOTIFY_OPTIONS_TYPE { Type = 1, Count = (uint)fields.Length, pFields = pFields };
+            PRINTER_NOTIFY_OPTIONS_TYPE type = new PRINTER_NOTIFY_OPTIONS_TYPE { Type = PrintJobListMonitor.JOB_NOTIFY_TYPE, Count = (uint)fields.Length, pFields = pFields };
             IntPtr pType = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PRINTER_NOTIFY_OPTIONS_TYPE)));
             Marshal.StructureToPtr(type, pType, false);
             return pType;
