@@ -372,7 +372,7 @@ int FindNextPrinterChangeNotification(void *hChange, uint32_t *pdwChange, PRINTE
     static const uint16_t order[] = { JOB_NOTIFY_FIELD_TOTAL_PAGES, JOB_NOTIFY_FIELD_PAGES_PRINTED, JOB_NOTIFY_FIELD_DEVMODE, JOB_NOTIFY_FIELD_STATUS };
     slot *s;
     job_change *changes;
-    size_t count, entries = 0, devmodes = 0, i, o;
+    size_t count, data_size, i, o;
     PRINTER_NOTIFY_INFO *info;
     DEVMODEW *devmode;
     (void)pvReserved;
@@ -386,56 +386,50 @@ int FindNextPrinterChangeNotification(void *hChange, uint32_t *pdwChange, PRINTE
     *pdwChange = 0;
     *ppPrinterNotifyInfo = NULL;
     count = scan_jobs(s, &changes);
+
+    /* Room for every field of every job, and a DEVMODEW each; Count tells the entries filled. */
+    data_size = (count > 0 ? 4 * count : 1) * sizeof(PRINTER_NOTIFY_INFO_DATA);
+    info = calloc(1, offsetof(PRINTER_NOTIFY_INFO, aData) + data_size + count * sizeof(DEVMODEW));
+    devmode = (DEVMODEW *)((char *)info + offsetof(PRINTER_NOTIFY_INFO, aData) + data_size);
+    info->Version = 2;
     for (i = 0; i < count; i++) {
-        if (changes[i].change == PRINTER_CHANGE_DELETE_JOB) {
-            entries += asked(s, JOB_NOTIFY_FIELD_STATUS);
-        } else if (changes[i].change != 0) {
-            for (o = 0; o < 4; o++)
-                entries += asked(s, order[o]);
-            devmodes += asked(s, JOB_NOTIFY_FIELD_DEVMODE);
-        }
+        job_values *v = &changes[i].values;
         *pdwChange |= changes[i].change;
+        if (changes[i].change == 0)
+            continue;
+        for (o = 0; o < 4; o++) {
+            PRINTER_NOTIFY_INFO_DATA *data;
+            if (!asked(s, order[o]) || (changes[i].change == PRINTER_CHANGE_DELETE_JOB && order[o] != JOB_NOTIFY_FIELD_STATUS))
+                continue;
+            data = &info->aData[info->Count++];
+            data->Type = JOB_NOTIFY_TYPE;
+            data->Field = order[o];
+            data->Id = v->job_id;
+            if (order[o] == JOB_NOTIFY_FIELD_TOTAL_PAGES)
+                data->NotifyData.adwData[0] = v->total_pages;
+            else if (order[o] == JOB_NOTIFY_FIELD_PAGES_PRINTED)
+                data->NotifyData.adwData[0] = v->pages_printed;
+            else if (order[o] == JOB_NOTIFY_FIELD_STATUS)
+                data->NotifyData.adwData[0] = v->status;
+            else {
+                devmode->dmSize = sizeof(DEVMODEW);
+                devmode->dmSpecVersion = 0x0401;
+                devmode->dmFields = DM_COPIES | DM_DUPLEX;
+                devmode->dmCopies = (int16_t)v->copies;
+                devmode->dmDuplex = (int16_t)v->duplex;
+                data->NotifyData.Data.cbBuf = sizeof(DEVMODEW);
+                data->NotifyData.Data.pBuf = devmode++;
+            }
+        }
     }
 
     free(s->last_info);
     s->last_info = NULL;
     if (*pdwChange != 0) {
-        size_t header = offsetof(PRINTER_NOTIFY_INFO, aData);
-        size_t data_size = (entries > 0 ? entries : 1) * sizeof(PRINTER_NOTIFY_INFO_DATA);
-        info = calloc(1, header + data_size + devmodes * sizeof(DEVMODEW));
-        devmode = (DEVMODEW *)((char *)info + header + data_size);
-        info->Version = 2;
-        for (i = 0; i < count; i++) {
-            job_values *v = &changes[i].values;
-            if (changes[i].change == 0)
-                continue;
-            for (o = 0; o < 4; o++) {
-                PRINTER_NOTIFY_INFO_DATA *data;
-                if (!asked(s, order[o]) || (changes[i].change == PRINTER_CHANGE_DELETE_JOB && order[o] != JOB_NOTIFY_FIELD_STATUS))
-                    continue;
-                data = &info->aData[info->Count++];
-                data->Type = JOB_NOTIFY_TYPE;
-                data->Field = order[o];
-                data->Id = v->job_id;
-                if (order[o] == JOB_NOTIFY_FIELD_TOTAL_PAGES)
-                    data->NotifyData.adwData[0] = v->total_pages;
-                else if (order[o] == JOB_NOTIFY_FIELD_PAGES_PRINTED)
-                    data->NotifyData.adwData[0] = v->pages_printed;
-                else if (order[o] == JOB_NOTIFY_FIELD_STATUS)
-                    data->NotifyData.adwData[0] = v->status;
-                else {
-                    devmode->dmSize = sizeof(DEVMODEW);
-                    devmode->dmSpecVersion = 0x0401;
-                    devmode->dmFields = DM_COPIES | DM_DUPLEX;
-                    devmode->dmCopies = (int16_t)v->copies;
-                    devmode->dmDuplex = (int16_t)v->duplex;
-                    data->NotifyData.Data.cbBuf = sizeof(DEVMODEW);
-                    data->NotifyData.Data.pBuf = devmode++;
-                }
-            }
-        }
         s->last_info = info;
         *ppPrinterNotifyInfo = info;
+    } else {
+        free(info);
     }
     remember(s, changes, count);
     free(changes);
