@@ -17,6 +17,7 @@ namespace PrinterMonitor.Tests
     public sealed class WatcherFixture : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
+        private readonly PrintJobModel store;
 
         public TestSpool Spool { get; private set; }
         public string AppDirectory { get; private set; }
@@ -43,6 +44,7 @@ namespace PrinterMonitor.Tests
             new Thread(Serve) { IsBackground = true }.Start();
 
             Start(false);
+            store = new PrintJobModel(AppDirectory);
         }
 
         public void Start(bool encrypt)
@@ -77,7 +79,7 @@ namespace PrinterMonitor.Tests
         /// </summary>
         public printJob[] StoredJobs()
         {
-            return new PrintJobModel(AppDirectory).GetJobs().ToArray();
+            return store.GetJobs().ToArray();
         }
 
         public void Dispose()
