@@ -197,10 +197,12 @@ namespace PrinterMonitor
 
                     };
                     // A failed save is logged and the event handling carries on with the remaining
-                    // jobs.
+                    // jobs. The lock waits for an upload underway, so its delete cannot take this
+                    // job.
                     try
                     {
-                        printJobModel.SaveJob(printJob);
+                        lock (printJobModel)
+                            printJobModel.SaveJob(printJob);
                     }
                     catch (Exception ex)
                     {
@@ -220,12 +222,14 @@ namespace PrinterMonitor
 
         /// <summary>
         /// Exceptions are logged here because nothing else observes failures on the worker thread.
+        /// The store's one connection is locked from reading the jobs to deleting them.
         /// </summary>
         private void senderCallback(object sender, DoWorkEventArgs e)
         {
             try
             {
-                sendBufferedJobs();
+                lock (printJobModel)
+                    sendBufferedJobs();
             }
             catch (Exception ex)
             {

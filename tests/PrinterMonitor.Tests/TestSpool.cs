@@ -30,11 +30,11 @@ namespace PrinterMonitor.Tests
 
         /// <summary>
         /// Prints a job as the printer stand-in does: spooling, one page at a time, printed, then
-        /// removed. Returns its JobId.
+        /// removed. Returns its JobId, the next one unless jobId gives it.
         /// </summary>
-        public int Print(string printer, string document, int pages, int copies = 1, int duplex = 1, string color = "Monochrome")
+        public int Print(string printer, string document, int pages, int copies = 1, int duplex = 1, string color = "Monochrome", int jobId = 0)
         {
-            int id = Interlocked.Increment(ref nextJobId);
+            int id = jobId > 0 ? jobId : Interlocked.Increment(ref nextJobId);
             WriteJob(printer, id, document, pages, 0, 8, copies, duplex, color);
             for (int page = 1; page <= pages; page++)
             {

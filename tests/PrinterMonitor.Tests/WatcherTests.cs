@@ -27,6 +27,10 @@ namespace PrinterMonitor.Tests
         /// </summary>
         public HttpStatusCode Answer = HttpStatusCode.InternalServerError;
         public ConcurrentQueue<string> Bodies = new ConcurrentQueue<string>();
+        /// <summary>
+        /// The server answers once this is set; reset, it holds each upload for up to 30 seconds.
+        /// </summary>
+        public ManualResetEventSlim Gate = new ManualResetEventSlim(true);
 
         public WatcherFixture()
         {
@@ -69,6 +73,7 @@ namespace PrinterMonitor.Tests
                 {
                     Bodies.Enqueue(reader.ReadToEnd());
                 }
+                Gate.Wait(TimeSpan.FromSeconds(30));
                 context.Response.StatusCode = (int)Answer;
                 context.Response.Close();
             }
@@ -142,6 +147,28 @@ namespace PrinterMonitor.Tests
             Assert.True(TestSpool.Eventually(() => UploadedJob("kept.pdf") != null, Tick));
             Thread.Sleep(500);
             Assert.True(Stored("kept.pdf"));
+        }
+
+        [Fact]
+        public void JobStoredWhileAnUploadIsUnderwayIsNotDeletedWithIt()
+        {
+            fixture.Answer = HttpStatusCode.OK;
+            fixture.Gate.Reset();
+            try
+            {
+                fixture.Spool.Print("Front", "later.pdf", 1);
+                Assert.True(TestSpool.Eventually(() => UploadedJob("later.pdf") != null, Tick));
+                // A job with a lower id, started earlier, finishes while the upload waits for its answer.
+                fixture.Spool.Print("Front", "earlier.pdf", 1, jobId: 50);
+                TestSpool.Eventually(() => Stored("earlier.pdf"), 2);
+            }
+            finally
+            {
+                fixture.Gate.Set();
+            }
+
+            Assert.True(TestSpool.Eventually(() => !Stored("later.pdf"), 5));
+            Assert.True(TestSpool.Eventually(() => Stored("earlier.pdf"), 5));
         }
 
         [Fact]
