@@ -99,12 +99,13 @@ namespace PrinterMonitor.Storage
         public int GetDbVersion()
         {
             string sql = "SELECT ver FROM Version LIMIT 1";
-            SQLiteCommand command = new SQLiteCommand(sql, connection);
-
-            SQLiteDataReader reader = command.ExecuteReader();
-            if (reader.Read())
+            using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+            using (SQLiteDataReader reader = command.ExecuteReader())
             {
-                return (int)reader["ver"];
+                if (reader.Read())
+                {
+                    return Convert.ToInt32(reader["ver"]);
+                }
             }
 
             // Zero means no version row exists, so every update from 1 upward is run.
@@ -146,7 +147,12 @@ namespace PrinterMonitor.Storage
                         string sql = "UPDATE Version SET ver = ?";
                         SQLiteCommand command = new SQLiteCommand(sql, connection);
                         command.Parameters.AddWithValue("ver", version);
-                        command.ExecuteNonQuery();
+                        // The table starts empty, so the first version is inserted.
+                        if (command.ExecuteNonQuery() == 0)
+                        {
+                            command.CommandText = "INSERT INTO Version (ver) VALUES (?)";
+                            command.ExecuteNonQuery();
+                        }
                     }
                     catch
                     {
@@ -194,12 +200,13 @@ namespace PrinterMonitor.Storage
             LinkedList<printJob> printJobs = new LinkedList<printJob>();
 
             string sql = "SELECT * FROM PrintJobs ORDER BY id ASC";
-            SQLiteCommand command = new SQLiteCommand(sql, connection);
-
-            SQLiteDataReader reader = command.ExecuteReader();
-            while (reader.Read())
+            using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+            using (SQLiteDataReader reader = command.ExecuteReader())
             {
-                printJobs.AddLast(PrintJobFromReader(reader));
+                while (reader.Read())
+                {
+                    printJobs.AddLast(PrintJobFromReader(reader));
+                }
             }
 
             return printJobs;
