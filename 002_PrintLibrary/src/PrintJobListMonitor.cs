@@ -141,6 +141,7 @@ namespace PrintLibrary
 
             if (printDocSectionChanged == false)
             {
+                PrinterHandles.FreePrinterNotifyInfo(rawPrinterNotifyInfo);
                 return;
             }
 
@@ -313,6 +314,8 @@ namespace PrintLibrary
                 }
             }
 
+            // The DEVMODE entries point into the buffer, so it is freed only after the walk.
+            PrinterHandles.FreePrinterNotifyInfo(rawPrinterNotifyInfo);
         }
         #endregion
 

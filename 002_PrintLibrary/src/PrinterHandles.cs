@@ -36,6 +36,9 @@ namespace PrintLibrary
         public static extern bool FindNextPrinterChangeNotification(IntPtr hChange, out int pdwChange, [In] PRINTER_NOTIFY_OPTIONS pPrinterNotifyOptions, out IntPtr ppPrinterNotifyInfo);
 
         [DllImport("winspool.drv", SetLastError = true)]
+        public static extern bool FreePrinterNotifyInfo(IntPtr pPrinterNotifyInfo);
+
+        [DllImport("winspool.drv", SetLastError = true)]
         public static extern bool ClosePrinter(long hPrinter);
 
         [DllImport("winspool.drv", SetLastError = true)]

@@ -123,7 +123,6 @@ typedef struct {
     uint32_t field_count;
     seen_job *seen;
     size_t seen_count;
-    PRINTER_NOTIFY_INFO *last_info;
 } slot;
 
 static slot slots[MAX_SLOTS];
@@ -423,17 +422,20 @@ int FindNextPrinterChangeNotification(void *hChange, uint32_t *pdwChange, PRINTE
         }
     }
 
-    free(s->last_info);
-    s->last_info = NULL;
-    if (*pdwChange != 0) {
-        s->last_info = info;
+    /* The caller frees the buffer with FreePrinterNotifyInfo. */
+    if (*pdwChange != 0)
         *ppPrinterNotifyInfo = info;
-    } else {
+    else
         free(info);
-    }
     remember(s, changes, count);
     free(changes);
     pthread_mutex_unlock(&lock);
+    return 1;
+}
+
+int FreePrinterNotifyInfo(PRINTER_NOTIFY_INFO *pPrinterNotifyInfo)
+{
+    free(pPrinterNotifyInfo);
     return 1;
 }
 
@@ -446,9 +448,7 @@ int ClosePrinter(intptr_t hPrinter)
         s->open = 0;
         s->watching = 0;
         free(s->seen);
-        free(s->last_info);
         s->seen = NULL;
-        s->last_info = NULL;
         s->seen_count = 0;
     }
     pthread_mutex_unlock(&lock);
