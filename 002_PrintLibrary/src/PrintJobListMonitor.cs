@@ -513,9 +513,10 @@ namespace PrintLibrary
             }
             catch (Exception e)
             {
-                // A failed connect or query is only written to the console. Watcher then stays
-                // null or unstarted, and no job events arrive.
+                // A failed connect or query is written to the console and rethrown, so
+                // StartMonitoringJobs fails instead of returning with no job events to come.
                 Console.WriteLine("Exception {0} Trace {1}", e.Message, e.StackTrace);
+                throw;
             }
         }
 
