@@ -158,7 +158,8 @@ namespace PrinterMonitor.Tests
             {
                 fixture.Spool.Print("Front", "later.pdf", 1);
                 Assert.True(TestSpool.Eventually(() => UploadedJob("later.pdf") != null, Tick));
-                // A job with a lower id, started earlier, finishes while the upload waits for its answer.
+                // A job with a lower id, started earlier, finishes while the upload waits for its
+                // answer.
                 fixture.Spool.Print("Front", "earlier.pdf", 1, jobId: 50);
                 TestSpool.Eventually(() => Stored("earlier.pdf"), 2);
             }
