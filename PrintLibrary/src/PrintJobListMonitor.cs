@@ -93,7 +93,7 @@ namespace PrintLibrary
             // The part of the job's Name before the first comma must equal a Win32_Printer Name as
             // stored by StartMonitoringJobs, or no handles are found. Example: "Office, 12" gives
             // "Office".
-            string printerName = ((ManagementBaseObject)e.NewEvent.Properties["TargetInstance"].Value)["Name"].ToString().Split(Convert.ToChar(","))[0];
+            string printerName = ((ManagementBaseObject)e.NewEvent.Properties["TargetInstance"].Value)["Name"].ToString().Split(',')[0];
             IntPtr printerHandle = IntPtr.Zero;
             IntPtr hPrinterChange = IntPtr.Zero;
 
@@ -126,7 +126,7 @@ namespace PrintLibrary
 
             // Return if nothing changed, or we have a null pointer
 
-            if (!retValue || (long)rawPrinterNotifyInfo == 0)
+            if (!retValue || rawPrinterNotifyInfo == IntPtr.Zero)
             {
                 return;
             }
@@ -183,39 +183,31 @@ namespace PrintLibrary
                     totalPages = (int)pData[count].NotifyData.Data.cbBuf;
 
                 if (pData[count].Field == JOB_NOTIFY_FIELD_PAGES_PRINTED && pData[count].Type == JOB_NOTIFY_TYPE)
-                {
-                    Int32 pagesPrint = (Int32)pData[count].NotifyData.Data.cbBuf;
-                    pages = pagesPrint;
-                }
+                    pages = (int)pData[count].NotifyData.Data.cbBuf;
 
                 if (pData[count].Field == JOB_NOTIFY_FIELD_DEVMODE && pData[count].Type == JOB_NOTIFY_TYPE)
                 {
                     // Only dmCopies and dmDuplex are used from the copied DEVMODE.
                     var devMode = (DEVMODE)Marshal.PtrToStructure(pData[count].NotifyData.Data.pBuf, typeof(DEVMODE));
-                    string cbBuf = pData[count].NotifyData.Data.cbBuf.ToString();
                     NoOfCopies = devMode.dmCopies;
                     duplex = devMode.dmDuplex;
                 }
 
                 if (pData[count].Field == JOB_NOTIFY_FIELD_STATUS && pData[count].Type == JOB_NOTIFY_TYPE)
                 {
-                    JOBSTATUS JobStatus = (JOBSTATUS)Enum.Parse(typeof(JOBSTATUS), pData[count].NotifyData.Data.cbBuf.ToString());
                     int jobID = (int)pData[count].Id;
                     // duplex is still 0 when no DEVMODE entry came before this STATUS entry. That
-                    // parses to default(Duplexing), which the merge below treats as "not
-                    // reported".
-                    Duplexing duplexing = (Duplexing)Enum.Parse(typeof(Duplexing), duplex.ToString());
+                    // is default(Duplexing), which the merge below treats as "not reported".
+                    Duplexing duplexing = (Duplexing)duplex;
 
-                    PrintJob pJob = new PrintJob();
                     try
                     {
                         // Details come from the WMI event's TargetInstance, not from the
                         // notification entry, so every STATUS entry in one call resolves to the
                         // same JobId. That JobId replaces the notification Id in jobID. If this
                         // call throws, jobID keeps the notification Id.
-                        pJob = ExtractPrintJobDetails((ManagementBaseObject)(e.NewEvent.Properties["TargetInstance"].Value));
+                        PrintJob pJob = ExtractPrintJobDetails((ManagementBaseObject)(e.NewEvent.Properties["TargetInstance"].Value));
                         jobID = pJob.JobId;
-                        string jobName = pJob.Name;
 
                         // Copies from DEVMODE override the WMI value only when a positive count
                         // was seen.
@@ -232,8 +224,7 @@ namespace PrintLibrary
                         }
                         else
                         {
-                            PrintJob jobInfo = new PrintJob();
-                            jobInfo = (PrintJob)printerJobsIdentifier[jobID];
+                            PrintJob jobInfo = (PrintJob)printerJobsIdentifier[jobID];
 
                             // For a job already seen, Copies, PagesPrinted and TotalPages keep the
                             // larger of the stored value and the new WMI value, so the merge never
@@ -274,13 +265,12 @@ namespace PrintLibrary
                         // This runs after the merge above, so a non-zero PagesPrinted from the
                         // notification replaces the stored value even when it is smaller. Zero
                         // means the field was not reported and leaves the stored value alone.
-                        if ((pages) > 0)
+                        if (pages > 0)
                         {
                             if (printerJobsIdentifier.ContainsKey(jobID))
                             {
-                                PrintJob jobInfo = new PrintJob();
-                                jobInfo = (PrintJob)printerJobsIdentifier[jobID];
-                                jobInfo.PagesPrinted = Convert.ToInt32(pages);
+                                PrintJob jobInfo = (PrintJob)printerJobsIdentifier[jobID];
+                                jobInfo.PagesPrinted = pages;
                                 printerJobsIdentifier.Remove(jobID);
                                 printerJobsIdentifier.Add(jobID, jobInfo);
                             }
@@ -288,13 +278,12 @@ namespace PrintLibrary
 
                         // Same rule for TotalPages: a non-zero notification value overrides the
                         // merged one, even if it is lower.
-                        if ((totalPages) > 0)
+                        if (totalPages > 0)
                         {
                             if (printerJobsIdentifier.ContainsKey(jobID))
                             {
-                                PrintJob jobInfo = new PrintJob();
-                                jobInfo = (PrintJob)printerJobsIdentifier[jobID];
-                                jobInfo.TotalPages = Convert.ToInt32(totalPages);
+                                PrintJob jobInfo = (PrintJob)printerJobsIdentifier[jobID];
+                                jobInfo.TotalPages = totalPages;
                                 printerJobsIdentifier.Remove(jobID);
                                 printerJobsIdentifier.Add(jobID, jobInfo);
                             }
@@ -395,7 +384,7 @@ namespace PrintLibrary
             }
             // Keeps the text before the first comma, so a Name without a comma is kept whole and a
             // missing Name gives an empty string.
-            pJob.Name = name.ToString().Split(Convert.ToChar(","))[0];
+            pJob.Name = name.Split(',')[0];
 
             if (managementBaseObject["Notify"] != null)
             {
@@ -491,11 +480,11 @@ namespace PrintLibrary
                     connectionOptions.Username = "";
                     connectionOptions.Password = "";
                     connectionOptions.Authority = "ntlmdomain:DOMAIN";
-                    managementScope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", (object)host), connectionOptions);
+                    managementScope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", host), connectionOptions);
                 }
                 else
                 {
-                    managementScope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", (object)host), (ConnectionOptions)null);
+                    managementScope = new ManagementScope(string.Format(@"\\{0}\root\CIMV2", host), null);
                 }
                 managementScope.Connect();
 
@@ -582,7 +571,7 @@ namespace PrintLibrary
         {
             List<PrintJob> queueJobs = new List<PrintJob>();
 
-            int jobID = Convert.ToInt32(e.JobID);
+            int jobID = e.JobID;
 
             PrintJob printJobInfo = e.JobInfo;
 
@@ -638,12 +627,9 @@ namespace PrintLibrary
                 {
                     foreach (DictionaryEntry printerObjects in printerHandles)
                     {
-                        PrinterHandles objPrinterHandle = null;
-                        IntPtr intPrinterHandle = IntPtr.Zero;
+                        PrinterHandles objPrinterHandle = (PrinterHandles)printerObjects.Value;
 
-                        objPrinterHandle = (PrinterHandles)printerObjects.Value;
-
-                        intPrinterHandle = objPrinterHandle.PrinterHandle;
+                        IntPtr intPrinterHandle = objPrinterHandle.PrinterHandle;
 
                         if (intPrinterHandle != IntPtr.Zero)
                         {
@@ -658,7 +644,6 @@ namespace PrintLibrary
                             {
                                 PrinterHandles.ClosePrinter((int)intPrinterHandle);
                             }
-                            intPrinterHandle = IntPtr.Zero;
                         }
                     }
                 }
@@ -693,7 +678,7 @@ namespace PrintLibrary
             foreach (ManagementObject obj in searcher.Get())
             {
                 string printer = obj.Properties["Name"].Value.ToString();
-                string pName = printer.Split(Convert.ToChar(","))[0];
+                string pName = printer.Split(',')[0];
                 if (String.Compare(pName, printerName, true) == 0)
                 {
                     printerSetting.Attributes = Convert.ToInt32(obj["Attributes"]);
@@ -718,7 +703,6 @@ namespace PrintLibrary
                     printerSetting.DefaultCapabilities = (short[])obj["DefaultCapabilities"];
                     printerSetting.DefaultCopies = Convert.ToInt32(obj["DefaultCopies"]);
                     printerSetting.DefaultLanguage = Convert.ToInt16(obj["DefaultLanguage"]);
-                    printerSetting.DefaultMimeType = obj["DefaultMimeType"].ToString();
                     printerSetting.DefaultMimeType = obj["DefaultMimeType"].ToString();
                     printerSetting.DefaultNumberUp = Convert.ToInt32(obj["DefaultNumberUp"]);
                     printerSetting.DefaultPaperType = obj["DefaultPaperType"].ToString();
@@ -801,7 +785,7 @@ namespace PrintLibrary
                 foreach (ManagementObject obj in searcher.Get())
                 {
                     string printer = obj.Properties["Name"].Value.ToString();
-                    string pName = printer.Split(Convert.ToChar(","))[0];
+                    string pName = printer.Split(',')[0];
                     if (String.Compare(pName, printerName, true) == 0)
                     {
                         sb.AppendLine(string.Format("Attributes: {0}", obj["Attributes"]));
