@@ -115,13 +115,12 @@ namespace PrintLibrary
 
             PrinterNotifyOptions.Count = 1;
 
-            int bytesNeeded = 0;
+            int change = 0;
 
             IntPtr rawPrinterNotifyInfo;
 
-            // The value returned in bytesNeeded is tested below against the PRINTER_CHANGE_*
-            // flags.
-            bool retValue = PrinterHandles.FindNextPrinterChangeNotification(hPrinterChange, out bytesNeeded, PrinterNotifyOptions, out rawPrinterNotifyInfo);
+            // change receives the PRINTER_CHANGE_* flags, tested below.
+            bool retValue = PrinterHandles.FindNextPrinterChangeNotification(hPrinterChange, out change, PrinterNotifyOptions, out rawPrinterNotifyInfo);
 
 
             // Return if nothing changed, or we have a null pointer
@@ -133,13 +132,13 @@ namespace PrintLibrary
 
             // Only continue for job related changes
 
-            bool printDocSectionChanged = ((bytesNeeded & PRINTER_CHANGE_ADD_JOB) == PRINTER_CHANGE_ADD_JOB)
-                || ((bytesNeeded & PRINTER_CHANGE_SET_JOB) == PRINTER_CHANGE_SET_JOB)
-                || ((bytesNeeded & PRINTER_CHANGE_DELETE_JOB) == PRINTER_CHANGE_DELETE_JOB)
-                || ((bytesNeeded & PRINTER_CHANGE_JOB) == PRINTER_CHANGE_JOB)
-                || ((bytesNeeded & PRINTER_CHANGE_WRITE_JOB) == PRINTER_CHANGE_WRITE_JOB);
+            bool jobChanged = ((change & PRINTER_CHANGE_ADD_JOB) == PRINTER_CHANGE_ADD_JOB)
+                || ((change & PRINTER_CHANGE_SET_JOB) == PRINTER_CHANGE_SET_JOB)
+                || ((change & PRINTER_CHANGE_DELETE_JOB) == PRINTER_CHANGE_DELETE_JOB)
+                || ((change & PRINTER_CHANGE_JOB) == PRINTER_CHANGE_JOB)
+                || ((change & PRINTER_CHANGE_WRITE_JOB) == PRINTER_CHANGE_WRITE_JOB);
 
-            if (printDocSectionChanged == false)
+            if (jobChanged == false)
             {
                 PrinterHandles.FreePrinterNotifyInfo(rawPrinterNotifyInfo);
                 return;
