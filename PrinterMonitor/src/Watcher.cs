@@ -58,10 +58,10 @@ namespace PrinterMonitor
         /// Upload interval in milliseconds; the default 30000 gives one upload attempt every 30
         /// seconds.
         /// </summary>
-        private Watcher(int poolTime = 30000)
+        private Watcher(int interval = 30000)
         {
             currentPrinterNames = new HashSet<string>();
-            timer = new System.Timers.Timer(poolTime);
+            timer = new System.Timers.Timer(interval);
             // Fires repeatedly until Stop; overlapping sends are prevented in timerCallback, not
             // here.
             timer.AutoReset = true;
@@ -81,7 +81,7 @@ namespace PrinterMonitor
         BackgroundWorker senderBackgroundWorker;
         System.Timers.Timer timer;
         IWebProxy proxy;
-        string hostname;
+        string uploadUrl;
         string email;
         string passhash;
         string appDirectory;
@@ -108,7 +108,7 @@ namespace PrinterMonitor
             return ComputeHash(text + "SALT_PLACEHOLDER");
         }
 
-        public void Start(string appDirectory, string hostname, string email, string passhash, IWebProxy proxy = null, bool encrypt = false)
+        public void Start(string appDirectory, string uploadUrl, string email, string passhash, IWebProxy proxy = null, bool encrypt = false)
         {
             // Logging, the database, certificate checking and job monitoring are set up only on
             // the first Start; later calls only refresh the settings below.
@@ -127,7 +127,7 @@ namespace PrinterMonitor
             log.Info("Monitoring starting...");
 
             this.appDirectory = appDirectory;
-            this.hostname = hostname;
+            this.uploadUrl = uploadUrl;
             this.email = email;
             this.passhash = passhash;
             this.proxy = proxy;
@@ -270,7 +270,7 @@ namespace PrinterMonitor
             if (xml.printJobs.Count == 0) // There is no need to send empty request
                 return;
 
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(this.hostname);
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(this.uploadUrl);
             request.Method = "POST";
 
             if (proxy != null)                
