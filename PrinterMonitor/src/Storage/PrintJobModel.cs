@@ -171,7 +171,7 @@ namespace PrinterMonitor.Storage
         /// <summary>
         /// Returns defaultValue only for null; other values are turned into text.
         /// </summary>
-        private string _def(object value, string defaultValue)
+        private string ToStringOrDefault(object value, string defaultValue)
         {
             if (value == null) return defaultValue;
             return value.ToString();
@@ -182,14 +182,14 @@ namespace PrinterMonitor.Storage
             printJob printJob = new printJob()
             {
                 Id = int.Parse(reader["id"].ToString()),
-                document_filename = _def(reader["document_filename"], ""),
+                document_filename = ToStringOrDefault(reader["document_filename"], ""),
                 pages = int.Parse(reader["pages"].ToString()),
-                date_time = DateTime.Parse(_def(reader["date_time"], ""), CultureInfo.InvariantCulture),
-                full_username = _def(reader["full_username"], ""),
+                date_time = DateTime.Parse(ToStringOrDefault(reader["date_time"], ""), CultureInfo.InvariantCulture),
+                full_username = ToStringOrDefault(reader["full_username"], ""),
                 is_color = int.Parse(reader["is_color"].ToString()) == 1,
-                printer_name = _def(reader["printer_name"], ""),
+                printer_name = ToStringOrDefault(reader["printer_name"], ""),
                 copies = int.Parse(reader["copies"].ToString()),
-                page_format = _def(reader["page_format"], "")
+                page_format = ToStringOrDefault(reader["page_format"], "")
             };
 
             return printJob;
