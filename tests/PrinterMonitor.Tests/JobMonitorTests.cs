@@ -44,7 +44,7 @@ namespace PrinterMonitor.Tests
         [Fact]
         public void JobPrintedPageByPageIsReportedPrintedWithItsDevmode()
         {
-            spool.Print("Office", "report.pdf", 3, copies: 2, duplex: 2);
+            spool.Print("Office", "report.pdf", 3, copies: 2, duplex: Duplexing.Vertical);
 
             Assert.True(TestSpool.Eventually(() => reported.Contains("report.pdf 3/3 Printed copies=2 duplex=Vertical"), 5),
                 string.Join("; ", reported));

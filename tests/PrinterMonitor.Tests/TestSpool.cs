@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using PrintLibrary;
 
 namespace PrinterMonitor.Tests
 {
@@ -32,7 +33,7 @@ namespace PrinterMonitor.Tests
         /// Prints a job as the printer stand-in does: spooling, one page at a time, printed, then
         /// removed. Returns its JobId, the next one unless jobId gives it.
         /// </summary>
-        public int Print(string printer, string document, int pages, int copies = 1, int duplex = 1, string color = "Monochrome", int jobId = 0)
+        public int Print(string printer, string document, int pages, int copies = 1, Duplexing duplex = Duplexing.Simplex, string color = "Monochrome", int jobId = 0)
         {
             int id = jobId > 0 ? jobId : Interlocked.Increment(ref nextJobId);
             WriteJob(printer, id, document, pages, 0, 8, copies, duplex, color);
@@ -50,13 +51,13 @@ namespace PrinterMonitor.Tests
 
         private static int nextJobId = 100;
 
-        private void WriteJob(string printer, int id, string document, int pages, int printed, int status, int copies, int duplex, string color)
+        private void WriteJob(string printer, int id, string document, int pages, int printed, int status, int copies, Duplexing duplex, string color)
         {
             string temporary = Path.Combine(Directory, "job.tmp");
             File.WriteAllText(temporary, string.Format(
                 "JobId={1}\nName={0}, {1}\nDocument={2}\nOwner=alice\nHostPrintQueue=\\\\host\nColor={7}\nPaperSize=A4\n" +
                 "TotalPages={3}\nPagesPrinted={4}\nStatusMask={5}\nCopies={6}\nDuplex={8}\n",
-                printer, id, document, pages, printed, status, copies, color, duplex));
+                printer, id, document, pages, printed, status, copies, color, (int)duplex));
             string file = Path.Combine(Directory, "Win32_PrintJob", id.ToString());
             if (File.Exists(file))
                 File.Replace(temporary, file, null);
